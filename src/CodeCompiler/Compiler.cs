@@ -21,11 +21,9 @@ namespace CodeCompiler
         /// </summary>
         public static readonly string CoreFrameworkDirectory = Path.GetDirectoryName(typeof(object).Assembly.Location);
         /// <summary>
-        /// This runs during type initialisation. If the registry key or value is missing, or the
-        /// registry is not available, the exception surfaces as a TypeInitializationException on
-        /// first use of Compiler, even for .NET Core compilers.
+        /// The registry is read on each use, that is only when a .NET Framework compiler is created.
         /// </summary>
-        public static readonly string NetFrameworkDirectory = GetFrameworkDirectory();
+        public static string NetFrameworkDirectory => GetFrameworkDirectory();
         /// <summary>
         /// Возвращает список добавленных ссылок
         /// </summary>
@@ -65,7 +63,7 @@ namespace CodeCompiler
         /// explicit paths and does not search for them.
         /// </summary>
         public static readonly IEnumerable<string> DefaultCoreCSharpReferences = getDefaultCoreReferences().Union(new [] { "Microsoft.CSharp.dll" }).AsEnumerable();
-        public static readonly IEnumerable<string> DefaultCoreVisualBasicReferences = getDefaultCoreReferences().Union(new [] { "Microsoft.VisualBasic.dll" }).AsEnumerable();
+        public static readonly IEnumerable<string> DefaultCoreVisualBasicReferences = getDefaultCoreReferences().Union(new [] { "Microsoft.VisualBasic.dll", "Microsoft.VisualBasic.Core.dll" }).AsEnumerable();
         private static IEnumerable<string> getDefaultCoreReferences()
         {
             var folder = CoreFrameworkDirectory + Path.DirectorySeparatorChar;
