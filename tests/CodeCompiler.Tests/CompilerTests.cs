@@ -32,6 +32,22 @@ namespace CodeCompiler.Tests
         }
 
         [Fact]
+        public void CompilersForDotNetFrameworkReferenceMscorlib()
+        {
+            var csharp = Compiler.CreateCSharpCompiler(false).AddDefaultReferences(_log.Add).CompileToAssembly(CSharpSource, null, _log.Add);
+            var vb = Compiler.CreateVisualBasicCompiler(false).AddDefaultReferences(_log.Add)
+                .CompileToAssembly("Public Module Calc\n Public Function Twice(x As Integer) As Integer\n  Return x * 2\n End Function\nEnd Module", null, _log.Add);
+            Assert.Empty(_log);
+            foreach (var assembly in new[] { csharp, vb })
+            {
+                Assert.Equal(42, Call(assembly, "Calc", "Twice", 21));
+                var references = assembly!.GetReferencedAssemblies().Select(a => a.Name).ToList();
+                Assert.Contains("mscorlib", references);
+                Assert.DoesNotContain("System.Runtime", references);
+            }
+        }
+
+        [Fact]
         public void CompileToDllWritesAFileOnlyWhenTheSourceCompiles()
         {
             var compiler = CSharp();
