@@ -156,13 +156,13 @@ namespace CodeCompiler
 
         #region Core process
         /// <summary>
-        /// Only the file name becomes the assembly name. For example, "C:\out\Lib.dll" gives
-        /// "Lib.dll". References are read at this moment, so references added later affect only
-        /// later compilations.
+        /// Only the file name without its extension becomes the assembly name. For example,
+        /// "C:\out\Lib.dll" gives "Lib". References are read at this moment, so references added
+        /// later affect only later compilations.
         /// </summary>
         private Compilation _createCompilation(in string source, in string dllPathOrCsName)
         {
-            string assemblyName = Path.GetFileName(dllPathOrCsName);
+            string assemblyName = Path.GetFileNameWithoutExtension(dllPathOrCsName);
             SyntaxTree codeTree = _isCSharp ?
                 Microsoft.CodeAnalysis.CSharp.SyntaxFactory.ParseSyntaxTree(source, _csParseOptions) :
                 Microsoft.CodeAnalysis.VisualBasic.SyntaxFactory.ParseSyntaxTree(source, _vbParseOptions);
@@ -212,7 +212,7 @@ namespace CodeCompiler
         /// <returns></returns>
         public Assembly? CompileToAssembly(in string source, in string? csName = null, in Action<string>? addMessageToLog = null)
         {
-            // Without a name, the assembly is called "Script.cs".
+            // Without a name, the assembly is called "Script".
             Compilation compilation = _createCompilation(in source, csName ?? "Script.cs");
             using (var ms = new MemoryStream())
             {

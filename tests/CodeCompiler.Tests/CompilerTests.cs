@@ -57,6 +57,7 @@ namespace CodeCompiler.Tests
             {
                 Assert.True(compiler.CompileToDll(CSharpSource, good, _log.Add));
                 Assert.True(new FileInfo(good).Length > 0);
+                Assert.Equal(Path.GetFileNameWithoutExtension(good), System.Reflection.AssemblyName.GetAssemblyName(good).Name);
 
                 Assert.False(compiler.CompileToDll("class {", bad, _log.Add));
                 Assert.NotEmpty(_log);
