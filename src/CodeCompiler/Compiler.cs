@@ -4,8 +4,6 @@ using Microsoft.CodeAnalysis.VisualBasic;
 using Microsoft.Win32;
 using System.Reflection;
 using Helpers;
-using System.Xml.Linq;
-using System.Collections.Immutable;
 
 namespace CodeCompiler
 {
@@ -96,7 +94,7 @@ namespace CodeCompiler
         /// <param name="compilationOptions"></param>
         /// <param name="defaultReferences">Референсы по умолчанию. При создании компилятора можно <see langword="null"/>, тогда берётся список по вышеописанным моделям. Но при работе с компилятором можно вызывать метод <see cref="Compiler.AddDefaultReferences"/>.</param>
         public static Compiler CreateCSharpCompiler(in bool isCore, in CSharpParseOptions? parseOptions = null, in CSharpCompilationOptions? compilationOptions = null, in IEnumerable<string>? defaultReferences = null) =>
-            new(in isCore, parseOptions ?? CSharpParseOptions.Default, compilationOptions ?? new(OutputKind.DynamicallyLinkedLibrary, false, null, null, null, null, OptimizationLevel.Release, false, false, null, null, default, null, Platform.AnyCpu, ReportDiagnostic.Default, 4, null, true, false, null, null, null, null, null, false, MetadataImportOptions.Public), in defaultReferences);
+            new(in isCore, parseOptions ?? CSharpParseOptions.Default, compilationOptions ?? new(OutputKind.DynamicallyLinkedLibrary, optimizationLevel: OptimizationLevel.Release), in defaultReferences);
 
 
         /// <summary>
@@ -110,7 +108,7 @@ namespace CodeCompiler
             new(
                 in isCore,
                 parseOptions ?? VisualBasicParseOptions.Default,
-                compilationOptions ?? new(OutputKind.DynamicallyLinkedLibrary, null, null, "Script", null, null, default, true, true, false, null, false, OptimizationLevel.Release, true, null, null, default, null, Platform.AnyCpu, ReportDiagnostic.Default, null, true, false, null, null, null, null, null, false, false, MetadataImportOptions.Public),
+                compilationOptions ?? new(OutputKind.DynamicallyLinkedLibrary, optimizationLevel: OptimizationLevel.Release),
                 in defaultReferences
                 );
         #endregion
