@@ -25,7 +25,7 @@ namespace CodeCompiler
         /// <summary>
         /// Возвращает список добавленных ссылок
         /// </summary>
-        public IEnumerable<PortableExecutableReference> References => _References.AsEnumerable();
+        public IEnumerable<PortableExecutableReference> References => _References;
         /// <summary>
         /// Получает папку фреймворка, определяя её через Регистр
         /// </summary>
@@ -54,14 +54,14 @@ namespace CodeCompiler
         /// <summary>
         /// Union removes duplicates, so a name already present is not listed twice.
         /// </summary>
-        public static readonly IEnumerable<string> DefaultCSharpReferences = defaultReferences.Union(new[] { "Microsoft.CSharp.dll" }).AsEnumerable();
-        public static readonly IEnumerable<string> DefaultVisualBasicReferences = defaultReferences.Union(new[] { "Microsoft.VisualBasic.dll" }).AsEnumerable();
+        public static readonly IEnumerable<string> DefaultCSharpReferences = defaultReferences.Union(new[] { "Microsoft.CSharp.dll" });
+        public static readonly IEnumerable<string> DefaultVisualBasicReferences = defaultReferences.Union(new[] { "Microsoft.VisualBasic.dll" });
         /// <summary>
         /// These are full paths inside the running runtime's folder, so AddAssembly takes them as
         /// explicit paths and does not search for them.
         /// </summary>
-        public static readonly IEnumerable<string> DefaultCoreCSharpReferences = getDefaultCoreReferences().Union(new [] { "Microsoft.CSharp.dll" }).AsEnumerable();
-        public static readonly IEnumerable<string> DefaultCoreVisualBasicReferences = getDefaultCoreReferences().Union(new [] { "Microsoft.VisualBasic.dll", "Microsoft.VisualBasic.Core.dll" }).AsEnumerable();
+        public static readonly IEnumerable<string> DefaultCoreCSharpReferences = getDefaultCoreReferences().Union(new [] { "Microsoft.CSharp.dll" });
+        public static readonly IEnumerable<string> DefaultCoreVisualBasicReferences = getDefaultCoreReferences().Union(new [] { "Microsoft.VisualBasic.dll", "Microsoft.VisualBasic.Core.dll" });
         private static IEnumerable<string> getDefaultCoreReferences()
         {
             var folder = CoreFrameworkDirectory + Path.DirectorySeparatorChar;
@@ -171,13 +171,11 @@ namespace CodeCompiler
                 .WithOptions(_csCompilationOptions)
                 .WithReferences(References)
                 .AddSyntaxTrees(codeTree)
-                as Compilation
                 :
                 VisualBasicCompilation.Create(assemblyName)
                 .WithOptions(_vbCompilationOptions)
                 .WithReferences(References)
-                .AddSyntaxTrees(codeTree)
-                as Compilation;
+                .AddSyntaxTrees(codeTree);
         }
         /// <summary>
         /// Компилирует файл
